@@ -5,11 +5,11 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Diagnostics;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Web;
 using BrowserAuth.Forms;
-using System.Windows.Threading;
 using BrowserAuth.Tracer;
 
 namespace BrowserAuth
@@ -62,7 +62,7 @@ namespace BrowserAuth
         public async Task<NameValueCollection> Authentication(string authUri)
         {
             Log.TraceData(TraceEventType.Verbose, "Authentication(" + authUri + ") start");
-            uiDispatcher = Dispatcher.CurrentDispatcher;
+            uiDispatcher = SynchronizationContext.Current;
 
             authUri = authUri + "&redirect_uri=" + HttpUtility.UrlEncode(RedirectUri);
 
@@ -76,12 +76,13 @@ namespace BrowserAuth
 
                 LaunchBrowser(authUri);
 
-                Task.WaitAny(webServerTask, uiMessageTask);
+                await Task.WhenAny(webServerTask, uiMessageTask);
                 Log.TraceData(TraceEventType.Verbose, "Authentication one of the tasks were finished.");
 
                 // it means no use click cancel
                 if (webServerTask.Status == TaskStatus.RanToCompletion)
                 {
+                    await uiMessageTask;
                     Log.TraceData(TraceEventType.Verbose, "Authentication end. ok");
                     return webServerTask.Result;
                 }
@@ -118,7 +119,10 @@ namespace BrowserAuth
         {
             Log.TraceData(TraceEventType.Verbose, "LaunchBrowser start");
 
-            Process.Start(authUri);
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("xdg-open", "\"" + authUri + "\"");
+            else
+                Process.Start(authUri);
         }
 
         private NameValueCollection WebServer(HttpListener listener, AuthInfoPanel messagePanel)
@@ -134,7 +138,7 @@ namespace BrowserAuth
             // This web page is shown before dialog will be closed
             HttpListenerResponse response = context.Response;
             bool isPanelVisible = true;
-            uiDispatcher.Invoke(new Action(() => { isPanelVisible = messagePanel.Visible; }));
+            uiDispatcher.Send(_ => { isPanelVisible = messagePanel.Visible; }, null);
             Log.TraceData(TraceEventType.Verbose, string.Format("WebServer() isPanelVisible={0}", isPanelVisible));
 
             string content = ResponseWebpageContent;
@@ -150,7 +154,7 @@ namespace BrowserAuth
             output.Close();
             Log.TraceData(TraceEventType.Verbose, "WebServer() response was sent.");
 
-            uiDispatcher.Invoke(new Action(() => { messagePanel.Close(); }));
+            uiDispatcher.Post(_ => { messagePanel.Close(); }, null);
             Log.TraceData(TraceEventType.Verbose, "WebServer() messagebox was closed.");
 
             return request.QueryString;
@@ -158,7 +162,7 @@ namespace BrowserAuth
 
         private void UIMessage(AuthInfoPanel messagePanel)
         {
-            uiDispatcher.Invoke(new Action(() => { messagePanel.ShowDialog(Parent); }));
+            uiDispatcher.Send(_ => { messagePanel.ShowDialog(Parent); }, null);
             Log.TraceData(TraceEventType.Verbose, "UIMessage() messagebox is visible.");
         }
 
@@ -175,7 +179,7 @@ namespace BrowserAuth
 
         #region Private variables
 
-        private Dispatcher uiDispatcher;
+        private SynchronizationContext uiDispatcher;
 
         private IWin32Window Parent;
 

@@ -5,8 +5,6 @@ using BrowserAuth.Tracer;
 using DmsNetCommon;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace BrowserAuth.Tests
 {
     public class TracerTests
