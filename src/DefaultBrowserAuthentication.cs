@@ -149,9 +149,11 @@ namespace BrowserAuth
 
             byte[] buffer1 = System.Text.Encoding.UTF8.GetBytes(content);
             response.ContentLength64 = buffer1.Length;
+            response.KeepAlive = false; // the listener is closed once this response is sent
             System.IO.Stream output = response.OutputStream;
             output.Write(buffer1, 0, buffer1.Length);
             output.Close();
+            listener.Close();
             Log.TraceData(TraceEventType.Verbose, "WebServer() response was sent.");
 
             uiDispatcher.Post(_ => { messagePanel.Close(); }, null);

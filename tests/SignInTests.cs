@@ -66,10 +66,11 @@ namespace BrowserAuth.Tests
         public void SignInReturnsTheRedirectsQueryAndAnswersWithTheSuccessPage()
         {
             var auth = OnUi(() => new DefaultBrowserAuthentication(Owner));
-            var task = OnUi(() => auth.Authentication("https://sign-in.example/authorize?state=s1"));
+            string state = Guid.NewGuid().ToString("N");
+            var task = OnUi(() => auth.Authentication("https://sign-in.example/authorize?state=" + state));
             OpenPanel();
 
-            string page = new WebClient().DownloadString(auth.RedirectUri + "?code=abc&state=s1");
+            string page = new WebClient().DownloadString(auth.RedirectUri + "?code=abc&state=" + state);
 
             string template = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(DefaultBrowserAuthentication).Assembly.Location), "BrowserAuth.html"));
             Assert.Equal(template.Replace("{title}", Resource("IDS_DEFBROWSERAUTH_RESP_TITLE"))
@@ -77,7 +78,11 @@ namespace BrowserAuth.Tests
                 .Replace("{text}", Resource("IDS_DEFBROWSERAUTH_RESP_MSG")), page);
             var query = Result(task);
             Assert.Equal("abc", query["code"]);
-            Assert.Equal("s1", query["state"]);
+            Assert.Equal(state, query["state"]);
+
+            var again = new HttpListener { Prefixes = { auth.RedirectUri } };
+            again.Start(); // the port was released
+            again.Close();
         }
 
         [Fact]
