@@ -22,8 +22,9 @@ namespace BrowserAuth
         public DefaultBrowserAuthentication(IWin32Window parent)
         {
             this.Parent = parent;
-            // used only for logging
-            Log = new TraceSourceDecorated("BrowserAuthCs", SourceLevels.Verbose, 1);
+            // used only for logging; one trace source for all instances, as its file stays open
+            if (Log == null)
+                Log = new TraceSourceDecorated("BrowserAuthCs", SourceLevels.Verbose, 1);
 
             try
             {

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BrowserAuth.Forms;
+using DmsNetCommon;
 using Xunit;
 
 namespace BrowserAuth.Tests
@@ -65,6 +66,7 @@ namespace BrowserAuth.Tests
         [Fact]
         public void SignInReturnsTheRedirectsQueryAndAnswersWithTheSuccessPage()
         {
+            OnUi(() => new DefaultBrowserAuthentication(Owner)); // an earlier instance: its log file stays the one to write to
             var auth = OnUi(() => new DefaultBrowserAuthentication(Owner));
             string state = Guid.NewGuid().ToString("N");
             var task = OnUi(() => auth.Authentication("https://sign-in.example/authorize?state=" + state));
@@ -83,6 +85,8 @@ namespace BrowserAuth.Tests
             var again = new HttpListener { Prefixes = { auth.RedirectUri } };
             again.Start(); // the port was released
             again.Close();
+            using (var log = new StreamReader(new FileStream(LogHelper.LogFile("BrowserAuthCs", null), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Assert.Contains("Authentication(https://sign-in.example/authorize?state=" + state + ") start", log.ReadToEnd());
         }
 
         [Fact]
