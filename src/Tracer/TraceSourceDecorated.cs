@@ -28,8 +28,7 @@ namespace BrowserAuth.Tracer {
             : base(name, level)
         {
             AutoFlush = true;
-            var nameext = name;
-            var logfilepath = LogHelper.LogFile(nameext, null);
+            var logfilepath = LogHelper.LogFile(name, null);
             if (!String.IsNullOrEmpty(logfilepath))
             {
                 this.Listeners.Add(new TextWriterTraceListener(logfilepath));
