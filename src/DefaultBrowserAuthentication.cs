@@ -95,7 +95,7 @@ namespace BrowserAuth
         private HttpListener LaunchListener(string redirectUri)
         {
             Log.TraceData(TraceEventType.Verbose, "LaunchListener start - " + redirectUri);
-            HttpListener listener = new HttpListener();
+            HttpListener listener;
 
             try
             {
@@ -148,11 +148,11 @@ namespace BrowserAuth
                 content = ResponseWebpageContent_Cancelled;
             }
 
-            byte[] buffer1 = System.Text.Encoding.UTF8.GetBytes(content);
-            response.ContentLength64 = buffer1.Length;
+            byte[] buffer = System.Text.Encoding.UTF8.GetBytes(content);
+            response.ContentLength64 = buffer.Length;
             response.KeepAlive = false; // the listener is closed once this response is sent
             System.IO.Stream output = response.OutputStream;
-            output.Write(buffer1, 0, buffer1.Length);
+            output.Write(buffer, 0, buffer.Length);
             output.Close();
             listener.Close();
             Log.TraceData(TraceEventType.Verbose, "WebServer() response was sent.");
